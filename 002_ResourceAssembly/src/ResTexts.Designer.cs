@@ -264,6 +264,13 @@ namespace ResourceAssembly {
 			}
 		}
 		
+		internal static System.Drawing.Bitmap btn_searchReset_msover {
+			get {
+				object obj = ResourceManager.GetObject("btn_searchReset_msover", resourceCulture);
+				return ((System.Drawing.Bitmap)(obj));
+			}
+		}
+		
 		internal static System.Drawing.Bitmap btn_start {
 			get {
 				object obj = ResourceManager.GetObject("btn_start", resourceCulture);
@@ -1001,6 +1008,18 @@ namespace ResourceAssembly {
 			}
 		}
 		
+		internal static string resExcelVersionTooOld {
+			get {
+				return ResourceManager.GetString("resExcelVersionTooOld", resourceCulture);
+			}
+		}
+		
+		internal static string resExcelVersionTooOldTitle {
+			get {
+				return ResourceManager.GetString("resExcelVersionTooOldTitle", resourceCulture);
+			}
+		}
+		
 		internal static string resExportSucceed {
 			get {
 				return ResourceManager.GetString("resExportSucceed", resourceCulture);
@@ -1184,6 +1203,30 @@ namespace ResourceAssembly {
 		internal static string resNoDataWasSelected {
 			get {
 				return ResourceManager.GetString("resNoDataWasSelected", resourceCulture);
+			}
+		}
+		
+		internal static string resNoInstalledExcel {
+			get {
+				return ResourceManager.GetString("resNoInstalledExcel", resourceCulture);
+			}
+		}
+		
+		internal static string resNoInstalledExcelTitle {
+			get {
+				return ResourceManager.GetString("resNoInstalledExcelTitle", resourceCulture);
+			}
+		}
+		
+		internal static string resNoSupportRenewFunction {
+			get {
+				return ResourceManager.GetString("resNoSupportRenewFunction", resourceCulture);
+			}
+		}
+		
+		internal static string resNoSupportRenewFunctionTitle {
+			get {
+				return ResourceManager.GetString("resNoSupportRenewFunctionTitle", resourceCulture);
 			}
 		}
 		
@@ -1555,6 +1598,13 @@ namespace ResourceAssembly {
 		internal static System.Drawing.Bitmap title_getBatterData {
 			get {
 				object obj = ResourceManager.GetObject("title_getBatterData", resourceCulture);
+				return ((System.Drawing.Bitmap)(obj));
+			}
+		}
+		
+		internal static System.Drawing.Bitmap title_renewBatteryDatabase {
+			get {
+				object obj = ResourceManager.GetObject("title_renewBatteryDatabase", resourceCulture);
 				return ((System.Drawing.Bitmap)(obj));
 			}
 		}

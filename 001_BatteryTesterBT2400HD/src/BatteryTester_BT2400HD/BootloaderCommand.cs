@@ -82,7 +82,7 @@ namespace BatteryTester_BT2400HD
                             failtimes++;
                             Thread.Sleep(100);
                             Logger.e("try to find bootloader");
-                            usb = EZUSB.WhoUsbDevice(Constance.LANDAREN_BOOTLOADER_VID, Constance.LANDAREN_BOOTLOADER_PID);
+                            usb = EZUSB.WhoUsbDevice(Constance.DHC_BOOTLOADER_VID, Constance.DHC_BOOTLOADER_PID);
                         }
                         catch (Exception ext)
                         {

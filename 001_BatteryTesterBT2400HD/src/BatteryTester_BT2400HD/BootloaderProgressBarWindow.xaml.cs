@@ -91,7 +91,7 @@ namespace BatteryTester_BT2400HD
                         {
                             try
                             {
-                                Match regMatch = Regex.Match(e.FileName, Constance.LANDAREN_PRODUCT_CODE_PATTERN);
+                                Match regMatch = Regex.Match(e.FileName, Constance.DHC_PRODUCT_CODE_PATTERN);
 
                                 if (regMatch.Success)
                                 {

@@ -49,8 +49,8 @@ namespace BatteryTester_BT2400HD
         public static string BATTERY_COPY_PATH = "";
 
         // Save Battery Tester file path
-        public static string BATTERYTESTER_SAVE_FOLDER = Functions.createApplicationFolder();
-        public static string BATTERYTESTER_COPY_SAVE_FOLDER = Functions.createAppCopyFolder();
+        public static string BATTERYTESTER_SAVE_FOLDER = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BatteryTester_BT2400HD") + System.IO.Path.DirectorySeparatorChar;//created on demand by Functions.createApplicationFolder
+        public static string BATTERYTESTER_COPY_SAVE_FOLDER = ".";//relative to the save folder: the images are copied into the save folder
         public static string BATTERYTESTER_IMAGE_SAVE_FOLDER = BATTERYTESTER_COPY_SAVE_FOLDER + @"\" + "Images";
         public static string LAST_INDEX_FILE_NAME = BATTERYTESTER_SAVE_FOLDER + @"\" + "lastIndex.ini";//Saves the last saved file Name Number generated in the static method in DHCModel.cs
         public static string INI_LAST_INDEX_KEY = "num";//This is within the .ini file in the same method throughout DHCModel.cs

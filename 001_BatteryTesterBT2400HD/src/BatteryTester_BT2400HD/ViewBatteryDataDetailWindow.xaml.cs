@@ -830,7 +830,7 @@ namespace BatteryTester_BT2400HD
                         currentPath = File.ReadAllText(recordFile);
 
                     fileDialog.Title = Translator.getCurrentValue("resSpecifyFileTitle");
-                    fileDialog.Filter = Constance.EXPORT_FILE_EXT;
+                    fileDialog.Filter = "Report file (*" + Constance.IMPORT_FILE_EXT + ")|*" + Constance.IMPORT_FILE_EXT + "|Excel workbook (*" + Constance.EXPORT_FILE_EXT + ")|*" + Constance.EXPORT_FILE_EXT + "|Excel 97-2003 workbook (*.xls)|*.xls|PDF (*.pdf)|*.pdf";
                     fileDialog.FilterIndex = 1;
 
                     if (currentPath != null)
@@ -861,7 +861,7 @@ namespace BatteryTester_BT2400HD
 
                             string excelVersion = excelType.AssemblyQualifiedName;
                             string versionPrefix = "Version=";
-                            excelVersion = excelVersion.Substring(excelVersion.IndexOf(versionPrefix) + versionPrefix.Length, 2);
+                            excelVersion = excelVersion.Substring(excelVersion.IndexOf(versionPrefix) + versionPrefix.Length).Split('.')[0];
                             var currentExcelVersion = Convert.ToInt32(excelVersion);
                             if (currentExcelVersion < Constance.availableExcelVersion)
                             {
@@ -889,7 +889,7 @@ namespace BatteryTester_BT2400HD
                             }
                         }
 
-                        if (fileDialog.FilterIndex == 1)
+                        else if (fileDialog.FilterIndex == 1)
                         {
                             /// Specify a path to save the html file.
                             if (String.IsNullOrEmpty(html))

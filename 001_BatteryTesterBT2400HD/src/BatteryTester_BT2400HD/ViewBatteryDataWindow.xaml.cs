@@ -552,7 +552,7 @@ namespace BatteryTester_BT2400HD
             using (System.Windows.Forms.OpenFileDialog objOpenDialog = new System.Windows.Forms.OpenFileDialog())
             {
                 objOpenDialog.Title = Translator.getCurrentValue("resChooseImportTitle");
-                objOpenDialog.Filter = Constance.IMPORT_FILE_EXT;
+                objOpenDialog.Filter = "Report file (*" + Constance.IMPORT_FILE_EXT + ")|*" + Constance.IMPORT_FILE_EXT;
                 objOpenDialog.FilterIndex = 1;
 
                 if (objOpenDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)

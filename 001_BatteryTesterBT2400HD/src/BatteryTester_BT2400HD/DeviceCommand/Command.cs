@@ -1,4 +1,5 @@
 using BatteryTester_BT2400HD.DeviceDataConverter;
+using landarenLib;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -57,7 +58,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
         public static bool isUpdating = false;
 
         public delegate void willConnectedDevice();//開始連接設備的事件回報
-        public event willConnectedDevice willConnectedLANDARENDevice;
+        public event willConnectedDevice willConnectedDHCDevice;
         public event didEndReceivedDateEmpty didEmptyReceivedDate;
 
         private DateTime startTiming;
@@ -190,7 +191,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 if (isUpdating)
                     return false;
 
-                PnPEntityInfo[] objBootloaderDevices = EZUSB.WhoUsbDevice(Constance.LANDAREN_BOOTLOADER_VID, Constance.LANDAREN_BOOTLOADER_PID);
+                PnPEntityInfo[] objBootloaderDevices = EZUSB.WhoUsbDevice(Constance.DHC_BOOTLOADER_VID, Constance.DHC_BOOTLOADER_PID);
 
                 if(objBootloaderDevices != null)
                 {
@@ -199,7 +200,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 }
                 else
                 {
-                    var bResult = DetectAndHandshake(Constance.sLANDAREN_BT2400_PID, Constance.sLANDAREN_BT2400_VID);
+                    var bResult = DetectAndHandshake(Constance.sDHC_BT2400_PID, Constance.sDHC_BT2400_VID);
 
                     if(bResult)
                     {
@@ -265,7 +266,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
 
                     //解析回復的Name Pattern
                     string[] responseArray = sResponseResult.Split(',');
-                    Regex objProductCodePattern = new Regex(Constance.LANDAREN_PRODUCT_CODE_PATTERN);
+                    Regex objProductCodePattern = new Regex(Constance.DHC_PRODUCT_CODE_PATTERN);
                     Match objProductCodeResult = objProductCodePattern.Match(responseArray[0]);
 
                     if (objProductCodeResult.Success)
@@ -328,6 +329,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 }
                 else // change device, need handshake again
                 {
+                    willConnectedDHCDevice?.Invoke();
                     var bRet = TryHandshake(comNameList);
                     if (bRet)
                     {
@@ -702,7 +704,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             do
             {
                 Thread.Sleep(100);
-                resultBootloaderDevices = EZUSB.WhoUsbDevice(Constance.LANDAREN_STANDARD_VID, Constance.LANDAREN_STANDARD_PID);
+                resultBootloaderDevices = EZUSB.WhoUsbDevice(Constance.DHC_STANDARD_VID, Constance.DHC_STANDARD_PID);
                 Console.WriteLine("tryCount = " + tryCount);
                 if (++tryCount == 100)
                 {
