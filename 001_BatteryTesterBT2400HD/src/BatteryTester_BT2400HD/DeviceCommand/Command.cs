@@ -292,6 +292,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
 
 
                     Logger.i("Device is not match: " + responseArray[0]);
+                    objPort.Close();
                 }
             }
             catch (System.Exception ex)
@@ -402,8 +403,11 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     this.objPort.Write(ERASE_DEVICE_DATA_COMMAND);
                     this.objPort.ReadTimeout = 2000;
                     string tempReponse = this.objPort.ReadExisting();
+                    DateTime startErase = DateTime.Now;
                     while (tempReponse.Length == 0 || !tempReponse.Last().Equals('\r'))
                     {
+                        if ((DateTime.Now - startErase).TotalSeconds > timeoutTime)
+                            throw new TimeoutException("device did not answer the erase command");
                         Thread.Sleep(500);
                         tempReponse = this.objPort.ReadExisting();
                     }
@@ -420,6 +424,8 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             catch (System.IO.IOException e)
             {
                 Logger.e(e.Message);
+                if (objPort != null && objPort.IsOpen)
+                    objPort.Close();
                 return false;
             }
             catch (System.Exception e2)
@@ -562,8 +568,8 @@ namespace BatteryTester_BT2400HD.DeviceCommand
 
                 if (!System.IO.File.Exists(filePath))
                 {
-                    Image sourceImg = new Bitmap(file.FullName);
-                    sourceImg.Save(filePath);
+                    using (Image sourceImg = new Bitmap(file.FullName))
+                        sourceImg.Save(filePath);
                 }
             }
 
@@ -595,11 +601,13 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             {
                 int iLineQueueLength = 0;
                 bool isReceiveAllData = false;
-                while (!isReceiveAllData)
+                startTiming = DateTime.Now;
+                while (!isReceiveAllData && (DateTime.Now - startTiming).TotalSeconds < timeoutTime)
                 {
-                    startTiming = DateTime.Now;
                     isStartTransmission = true;
                     string tempData = objPort.ReadExisting();
+                    if (tempData.Length > 0)
+                        startTiming = DateTime.Now;
 
                     this.sReceiveString += tempData;
                     Console.WriteLine("目前資料為:" + this.sReceiveString);
@@ -658,7 +666,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 }
                 else
                 {
-                    Logger.e("持續2秒都等不到回傳訊息");
+                    Logger.e("持續" + timeoutTime + "秒都等不到回傳訊息");
 
                     try
                     {
@@ -685,6 +693,12 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             {
                 Logger.e(exc.Message);
                 iLineNumber = 0; //reset error
+                if (objPort != null)
+                {
+                    objPort.DataReceived -= new SerialDataReceivedEventHandler(cbPortDataReceived);
+                    objPort.ErrorReceived -= new SerialErrorReceivedEventHandler(cbPortErrorReceived);
+                    objPort.Close();
+                }
                 this.didErrorReceivedDate();
             }
         }
@@ -838,7 +852,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             }
             Thread.Sleep(10);
 
-            if ((DateTime.Now - start).TotalSeconds >= timeOut)
+            if (!sReceiveString.Contains("@"))
             {
                 return Constance.sTimeOut;
             }
