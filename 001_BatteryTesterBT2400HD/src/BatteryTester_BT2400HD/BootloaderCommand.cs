@@ -90,7 +90,7 @@ namespace BatteryTester_BT2400HD
                         }
                     }
 
-                    if (failtimes >= 150)
+                    if (usb == null)
                     {
                         Logger.e("fail to find bootloader when changing to bootloader mode ,fail times = " + failtimes);
                         // Thrown only to leave the try; the catch logs it and reports the same
@@ -285,6 +285,7 @@ namespace BatteryTester_BT2400HD
                     // last tool lines reach the log before the handles are disposed.
                     outputWaitHandle.WaitOne(timeout/10);
                     errorWaitHandle.WaitOne(timeout / 10);
+                    myProcess.Dispose();
                 }
             }
             var durTime =  ( DateTime.Now - startTime).TotalMilliseconds.ToString();

@@ -46,7 +46,7 @@ namespace BatteryTester_BT2400HD
         #endregion
         string FLS_version = "";
         string Main_version = "";
-        private MainWindow mMainWindow = new MainWindow();
+        private MainWindow mMainWindow;
         private BootloaderCommand objBootloaderCommand = new BootloaderCommand();
         public BootloaderProgressBarWindow(MainWindow mw)
         {
