@@ -247,9 +247,10 @@ namespace BatteryTester_BT2400HD
                 objDeviceCommand.willConnectedDHCDevice += willConnected;
                 while (true)
                 {
-                    if (objDeviceCommand != null)
+                    Command objCommand = objDeviceCommand;
+                    if (objCommand != null)
                     {
-                        if (objDeviceCommand.isDeviceAvailable())
+                        if (objCommand.isDeviceAvailable())
                         {
                             iSleepTime = 1000;
                             this.Dispatcher.Invoke(DispatcherPriority.Normal
@@ -258,7 +259,7 @@ namespace BatteryTester_BT2400HD
                         else
                         {
                             iSleepTime = 500;
-                            if (!objDeviceCommand.detected)
+                            if (!objCommand.detected)
                             {
                                 this.Dispatcher.Invoke(DispatcherPriority.Normal
                                               , new didDetectDeviceFinished(didFinishedDetection), false);
@@ -567,6 +568,7 @@ namespace BatteryTester_BT2400HD
         {
             try
             {
+                this.Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
                 objDeviceCommand.Dispose();
                 objDeviceCommand = null;
 

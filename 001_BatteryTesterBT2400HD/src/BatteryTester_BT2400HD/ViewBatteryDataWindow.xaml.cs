@@ -692,6 +692,7 @@ namespace BatteryTester_BT2400HD
                     mAlertThread.Abort();
                     mAlertThread = null;
                 }
+                DeviceDataConverter.TestType.didProcessImportData -= new DeviceDataConverter.TestType.didProcessImport(didProcessData);
             }
             catch (ThreadAbortException ex)
             {
