@@ -371,6 +371,7 @@ namespace BatteryTester_BT2400HD
 
         public void clearMutex()
         {
+            this.objMutex.Dispose();
             this.objMutex = null;
         }
         public bool canUse()
@@ -576,7 +577,7 @@ namespace BatteryTester_BT2400HD
             for (int i = 0; i < code.Length; i++)
             {
                 BigInteger valueOfChar = new BigInteger(0);
-                int theAsciiCode = Convert.ToByte(code[i]);
+                int theAsciiCode = Convert.ToByte(char.ToUpperInvariant(code[i]));
                 if (theAsciiCode <= 48 + 9)
                     valueOfChar += theAsciiCode - 48;
                 else
@@ -834,13 +835,14 @@ namespace BatteryTester_BT2400HD
                     fileDialog.FilterIndex = 1;
 
                     if (currentPath != null)
-                        fileDialog.FileName = Path.GetDirectoryName(currentPath).ToString();
+                        fileDialog.InitialDirectory = Path.GetDirectoryName(currentPath).ToString();
 
                     fileDialog.FileName = "file name";
                     fileDialog.OverwritePrompt = true;
 
                     if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
+                        File.WriteAllText(recordFile, fileDialog.FileName);
                         if (fileDialog.FilterIndex == 2 || fileDialog.FilterIndex == 3)
                         {
                             //Check whether Excel installed.
@@ -935,6 +937,7 @@ namespace BatteryTester_BT2400HD
             catch (Exception ex)
             {
                 Logger.e("error : reason = {0}", ex.ToString());
+                MessageBox.Show(ex.Message, Translator.getCurrentValue("resErrorDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -975,7 +978,7 @@ namespace BatteryTester_BT2400HD
             foreach (Match tMatch in regex1.Matches(this.sHtml))
             {
                 String thePatten = SearchText.Text;
-                Regex regex2 = new Regex(thePatten, RegexOptions.IgnoreCase);
+                Regex regex2 = new Regex(Regex.Escape(thePatten), RegexOptions.IgnoreCase);
 
                 if (regex2.Matches(tMatch.ToString()).Count > 0)
                 {
@@ -1102,7 +1105,7 @@ namespace BatteryTester_BT2400HD
                 String regex = "(<tr id=\".{4}\">.*</tr>)";
 
                 GC.Collect();
-                theHtml = Regex.Replace(theHtml, regex, builder.ToString());
+                theHtml = Regex.Replace(theHtml, regex, builder.ToString().Replace("$", "$$"));
 
                 return theHtml;
             }
@@ -1114,6 +1117,7 @@ namespace BatteryTester_BT2400HD
 
             GC.Collect();
 
+            this.objMutex.Dispose();
             this.objMutex = null;
         }
 

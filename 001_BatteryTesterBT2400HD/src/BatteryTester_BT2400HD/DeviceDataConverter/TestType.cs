@@ -418,7 +418,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                 }
                 String replacePattern = "(<tr id=\".{4}\">.*</tr>)";
                 GC.Collect();
-                HTML = Regex.Replace(HTML, replacePattern, sData.ToString());
+                HTML = Regex.Replace(HTML, replacePattern, sData.ToString().Replace("$", "$$"));
 
                 //if the log file is null that delete it !!!! END
                 string checkEmptyDataPattern = "<td>(\\d){4}</td>";
@@ -470,7 +470,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                 GC.Collect();
                 String replaceString = sbData.ToString();
                 String replacePattern = "<tr id=\".{4}\">.*</tr>";
-                sExistsHtml = Regex.Replace(sExistsHtml, replacePattern, replaceString);
+                sExistsHtml = Regex.Replace(sExistsHtml, replacePattern, replaceString.Replace("$", "$$"));
                 return sExistsHtml;
 
             }
@@ -553,7 +553,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                         }
                         String replaceString = sbData.ToString();
                         String replacePattern = "(<tr id=\".{4}\">.*</tr>)";
-                        HTML = Regex.Replace(HTML, replacePattern, replaceString + "$1");
+                        HTML = Regex.Replace(HTML, replacePattern, replaceString.Replace("$", "$$") + "$1");
                         saveTxtFile(sLogFilePath, HTML);
                     }
                 }
@@ -651,7 +651,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                     string markPattern = string.Format("(<tr id=\"{0}\">[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[\\s]*)(<input.*value=\")([^\"]*)(\"[^>]*>)", sIndex);
                     Regex markRgx = new Regex(markPattern, RegexOptions.IgnoreCase);
                     string patternReplace = Regex.Replace(getHit.ToString(), markPattern, "$1$2@DHCPREPLACE$4");
-                    patternReplace = patternReplace.Replace("@DHCPREPLACE", sValue);
+                    patternReplace = patternReplace.Replace("@DHCPREPLACE", System.Net.WebUtility.HtmlEncode(sValue));
                     HTML = HTML.Replace(originalString, patternReplace);
                     saveTxtFile(sLogFilePath, HTML);
                     return true;
@@ -1668,7 +1668,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                     }
                     String replaceString = sbData.ToString();
                     String replacePattern = "(<tr id=\".{4}\">.*</tr>)";
-                    HTML = Regex.Replace(HTML, replacePattern, replaceString + "$1");
+                    HTML = Regex.Replace(HTML, replacePattern, replaceString.Replace("$", "$$") + "$1");
                     saveTxtFile(sLogFilePath, HTML);
                 }
             }
