@@ -37,13 +37,26 @@ namespace BatteryTester_BT2400HD
                       Microsoft.Office.Interop.Excel._Worksheet oWorkSheet = null;
                       Microsoft.Office.Interop.Excel.Range oRange = null;
 
-                      oExcel = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
-                      oExcel.Visible = false;
-                      oExcel.DisplayAlerts = false;
-                      oExcel.Workbooks.Add(Type.Missing);
+                      bool bExportStatus = true;
+                      try
+                      {
+                          oExcel = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                          oExcel.Visible = false;
+                          oExcel.DisplayAlerts = false;
+                          oExcel.Workbooks.Add(Type.Missing);
 
-                      oWorkBook = oExcel.Workbooks[1] as Microsoft.Office.Interop.Excel.Workbook;
-                      oWorkBook.Activate();
+                          oWorkBook = oExcel.Workbooks[1] as Microsoft.Office.Interop.Excel.Workbook;
+                          oWorkBook.Activate();
+                      }
+                      catch (Exception ex)
+                      {
+                          Logger.e(ex.Message);
+                          if (didErrorExportDate != null)
+                          {
+                              didErrorExportDate(ex.Message);
+                          }
+                          return;
+                      }
 
                       try
                       {
@@ -74,7 +87,7 @@ namespace BatteryTester_BT2400HD
                                       oRange = oWorkSheet.Range[oExcel.Cells[row, column], oExcel.Cells[row, column]];
                                       oRange.Select();
                                       oRange.EntireColumn.NumberFormat = "@";
-                                      oExcel.Cells[row, column] = content.Substring(startIndex, endIndex - startIndex);
+                                      oExcel.Cells[row, column] = System.Net.WebUtility.HtmlDecode(content.Substring(startIndex, endIndex - startIndex));
                                   }
                                   else if (content.Contains("black") || content.Contains("white"))
                                   {
@@ -183,6 +196,7 @@ namespace BatteryTester_BT2400HD
                           }
                           catch (Exception ex)
                           {
+                              bExportStatus = false;
                               Logger.e(ex.Message);
                               if (didErrorExportDate != null)
                               {
@@ -193,6 +207,7 @@ namespace BatteryTester_BT2400HD
                       }
                       catch (Exception ex)
                       {
+                          bExportStatus = false;
                           Logger.e(ex.Message);
                           if (didErrorExportDate != null)
                           {
@@ -211,10 +226,11 @@ namespace BatteryTester_BT2400HD
                       oExcel = null;
 
                       GC.Collect();
+                      GC.WaitForPendingFinalizers();
 
                       if (didEndExportDate != null)
                       {
-                          didEndExportDate(true);
+                          didEndExportDate(bExportStatus);
                       }
                   }).Start();
             }
