@@ -10,7 +10,7 @@ namespace BatteryTester_BT2400HD
     public class ObjectForScriptingHelper
     {
         public delegate void didDeleteDataByArray(object objects);
-        public delegate void didDeitDataWithString(string sIndex, string sValue);
+        public delegate void didEditDataWithString(string sIndex, string sValue);
         public delegate void decodeEvent(string sIndex, string sValue);
         public delegate void saveIDEvent(string id);
         public delegate string getIDEvent();
@@ -18,7 +18,7 @@ namespace BatteryTester_BT2400HD
         public delegate int getCursorPosEvent();
 
         public event didDeleteDataByArray didDeleteData;
-        public event didDeitDataWithString didEditData;
+        public event didEditDataWithString didEditData;
         public event decodeEvent decodeWarrantyCode;
         public event saveIDEvent saveTextID;
         public event getIDEvent getTextID;

@@ -101,7 +101,7 @@ namespace BatteryTester_BT2400HD
 
             ObjectForScriptingHelper objForScriptHelper = new ObjectForScriptingHelper();
             objForScriptHelper.didDeleteData += new ObjectForScriptingHelper.didDeleteDataByArray(didDeleteData);
-            objForScriptHelper.didEditData += new ObjectForScriptingHelper.didDeitDataWithString(didEditData);
+            objForScriptHelper.didEditData += new ObjectForScriptingHelper.didEditDataWithString(didEditData);
             objForScriptHelper.decodeWarrantyCode += new ObjectForScriptingHelper.decodeEvent(decodeWarrantyCode);
 
             objForScriptHelper.saveTextID += new ObjectForScriptingHelper.saveIDEvent(saveTextID);
@@ -727,8 +727,8 @@ namespace BatteryTester_BT2400HD
             this.sHtml = this.iReportType.deleteDataByArray(indexArray);
 
 
-            String theIniteTag = "<td>(\\d){4}</td>";
-            Regex regex = new Regex(theIniteTag, RegexOptions.IgnoreCase);
+            String checkEmptyDataPattern = "<td>(\\d){4}</td>";
+            Regex regex = new Regex(checkEmptyDataPattern, RegexOptions.IgnoreCase);
 
             if (regex.Matches(this.sHtml).Count == 0)
             {
@@ -1015,7 +1015,7 @@ namespace BatteryTester_BT2400HD
 
         private void doDeleteClick(object sender, MouseButtonEventArgs e)
         {
-            List<String> infordList = new List<String>();
+            List<String> selectedIdList = new List<String>();
 
             mshtml.HTMLDocument doc = (mshtml.HTMLDocument)(wbResultView.Document);
             mshtml.IHTMLElementCollection ec = doc.getElementsByName("cbdelete");
@@ -1026,10 +1026,10 @@ namespace BatteryTester_BT2400HD
 
                 if (item.@checked == true)
                 {
-                    infordList.Add(((mshtml.IHTMLElement)ec.item(i)).id);
+                    selectedIdList.Add(((mshtml.IHTMLElement)ec.item(i)).id);
                 }
             }
-            if (infordList.Count == 0)
+            if (selectedIdList.Count == 0)
             {
                 MessageBox.Show(Translator.getCurrentValue("resNoDataWasSelected"), Translator.getCurrentValue("resNoticeDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
@@ -1041,7 +1041,7 @@ namespace BatteryTester_BT2400HD
 
                 if (res == MessageBoxResult.Yes)
                 {
-                    this.didDeleteData(infordList.ToArray());
+                    this.didDeleteData(selectedIdList.ToArray());
                 }
             }
         }
@@ -1066,7 +1066,7 @@ namespace BatteryTester_BT2400HD
 
         private String doGetSelectedHtml(String theHtml)
         {
-            List<String> infordList = new List<String>();
+            List<String> unselectedIdList = new List<String>();
 
             mshtml.HTMLDocument doc = (mshtml.HTMLDocument)(wbResultView.Document);
             mshtml.IHTMLElementCollection ec = doc.getElementsByName("cbdelete");
@@ -1076,11 +1076,11 @@ namespace BatteryTester_BT2400HD
                 mshtml.IHTMLOptionButtonElement item = (mshtml.IHTMLOptionButtonElement)ec.item(i);
                 if (item.@checked == false)
                 {
-                    infordList.Add(((mshtml.IHTMLElement)ec.item(i)).id);
+                    unselectedIdList.Add(((mshtml.IHTMLElement)ec.item(i)).id);
                 }
             }
 
-            if (infordList.Count == ec.length)
+            if (unselectedIdList.Count == ec.length)
             {
                 MessageBox.Show(Translator.getCurrentValue("resNoDataWasSelected"), Translator.getCurrentValue("resNoticeDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return "No data was selected";
@@ -1096,7 +1096,7 @@ namespace BatteryTester_BT2400HD
 
                 foreach (Match tMatch in regex1.Matches(theHtml))
                 {
-                    if (!infordList.Contains(tMatch.Groups[1].Value))
+                    if (!unselectedIdList.Contains(tMatch.Groups[1].Value))
                     {
                         builder.Append(tMatch.Groups[0].Value);
                     }

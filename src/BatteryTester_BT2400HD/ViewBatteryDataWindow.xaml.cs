@@ -26,7 +26,7 @@ namespace BatteryTester_BT2400HD
         private static ViewBatteryDataDetailWindow uiTruckTestWindow = null;
 
         private Thread mAlertThread = null;
-        MessageBox mbImpoortBox = null;
+        MessageBox mbImportBox = null;
         public ViewBatteryDataWindow()
         {
             InitializeComponent();
