@@ -57,8 +57,6 @@ namespace BatteryTester_BT2400HD
             // is raised from that thread.
             new Thread(() =>
             {
-                int iProgramValue = 0;
-                int iBarValue = 0;
                 try
                 {
                     //STM32Cube 更新FW:
@@ -185,8 +183,7 @@ namespace BatteryTester_BT2400HD
             using (AutoResetEvent outputWaitHandle = new AutoResetEvent(false))
             using (AutoResetEvent errorWaitHandle = new AutoResetEvent(false))
             {
-                Process myProcess = null;
-                myProcess = new System.Diagnostics.Process();
+                Process myProcess = new Process();
 
 
                 myProcess.StartInfo.FileName = @"STM32CubeProgrammer\bin\STM32_Programmer_CLI.exe";
@@ -325,9 +322,8 @@ namespace BatteryTester_BT2400HD
         {
             try
             {
-                Process myProcess = null;
+                Process myProcess = new Process();
                 int ret = -1;
-                myProcess = new System.Diagnostics.Process();
                 myProcess.StartInfo.FileName = filename;
                 myProcess.StartInfo.Arguments = arg;
                 myProcess.StartInfo.UseShellExecute = false;

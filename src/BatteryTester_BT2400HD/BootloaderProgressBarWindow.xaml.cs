@@ -60,14 +60,12 @@ namespace BatteryTester_BT2400HD
         }
         public void ExtractZipFile(string objOpenFilePath)
         {
-            string archiveName = objOpenFilePath;
-
             string NowFolder = Constance.BATTERYTESTER_SAVE_FOLDER;
             // Normalised to a full path so the prefix test on each entry's destination compares
             // paths in the same form.
             NowFolder = Path.GetFullPath(NowFolder);
 
-            using (ZipFile zip = new ZipFile(archiveName))
+            using (ZipFile zip = new ZipFile(objOpenFilePath))
             {
                 // Applies to every entry extracted afterwards; a wrong password makes Extract
                 // throw inside the try below, which reports the file-not-found message.
@@ -180,8 +178,6 @@ namespace BatteryTester_BT2400HD
             objBootloaderCommand.didBootloaderModeProgress += new BootloaderCommand.didChangeToBootloaderModeProgress(doExportData);
             objBootloaderCommand.didEndBootloaderMode += new BootloaderCommand.didEndChangeToBootloaderMode(didEndExport);
             objBootloaderCommand.didErrorBootloaderMode += new BootloaderCommand.didErrorChangeToBootloaderMode(didErrorExport);
-
-            BootloaderCommand.didChangeToBootloaderModeProgress objBootloaderProgress = new BootloaderCommand.didChangeToBootloaderModeProgress(doExportData);
 
             // Returns as soon as the command has started its own thread; the outcome arrives later
             // through the end or error event.

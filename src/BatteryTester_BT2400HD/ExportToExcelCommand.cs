@@ -179,9 +179,9 @@ namespace BatteryTester_BT2400HD
                           // Standard Header font and color (Black background, White font)
                           oRange = oWorkSheet.Range[oWorkSheet.Cells[1, 1], oWorkSheet.Cells[1, Constance.TEST_REPORT_COLUMN_NUMBER - 1]];
                           oRange.Select();
-                          oRange.Font.Color = System.Drawing.ColorTranslator.ToOle((System.Drawing.Color)Color.White);
+                          oRange.Font.Color = System.Drawing.ColorTranslator.ToOle(Color.White);
                           oRange.Font.Bold = true;
-                          oRange.Interior.Color = System.Drawing.ColorTranslator.ToOle((System.Drawing.Color)Color.Black);
+                          oRange.Interior.Color = System.Drawing.ColorTranslator.ToOle(Color.Black);
 
                           // Header columns autofill, all fonts in Excel is MS Gothic
                           oRange = oWorkSheet.Range[oWorkSheet.Cells[1, 1], oWorkSheet.Cells[row, Constance.TEST_REPORT_COLUMN_NUMBER]];

@@ -48,15 +48,15 @@ namespace BatteryTester_BT2400HD
                 startReceiveButton.MouseEnter += new MouseEventHandler(btnMouseEnter);
                 startReceiveButton.MouseLeave += new MouseEventHandler(btnMouseLeave);
                 startReceiveButton.MouseLeftButtonDown += new MouseButtonEventHandler(btnMouseDown);
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:title_getBatterData")).SetBinding(headImage, Image.SourceProperty);
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect")).SetBinding(canReceiveDataImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:title_getBatterData").SetBinding(headImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect").SetBinding(canReceiveDataImage, Image.SourceProperty);
             }
             else
             {
                 startReceiveButton.Visibility = Visibility.Hidden;
                 ImageNoticeBar.Visibility = Visibility.Visible;
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:title_renewBatteryDatabase")).SetBinding(headImage, Image.SourceProperty);
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect_02")).SetBinding(canReceiveDataImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:title_renewBatteryDatabase").SetBinding(headImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect_02").SetBinding(canReceiveDataImage, Image.SourceProperty);
             }
         }
 
@@ -66,11 +66,11 @@ namespace BatteryTester_BT2400HD
             {
                 if (sender == btnGoBack)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_back_hover")).SetBinding(btnGoBack, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_back_hover").SetBinding(btnGoBack, Image.SourceProperty);
                 }
                 if (sender == startReceiveButton)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_start_hover")).SetBinding(startReceiveButton, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_start_hover").SetBinding(startReceiveButton, Image.SourceProperty);
                 }
             }
             catch (Exception ex)
@@ -85,11 +85,11 @@ namespace BatteryTester_BT2400HD
             {
                 if (sender == btnGoBack)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_back")).SetBinding(btnGoBack, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_back").SetBinding(btnGoBack, Image.SourceProperty);
                 }
                 if (sender == startReceiveButton)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_start")).SetBinding(startReceiveButton, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_start").SetBinding(startReceiveButton, Image.SourceProperty);
                 }
             }
             catch (Exception ex)
@@ -104,11 +104,11 @@ namespace BatteryTester_BT2400HD
             {
                 if (sender == btnGoBack)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_back_msover")).SetBinding(btnGoBack, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_back_msover").SetBinding(btnGoBack, Image.SourceProperty);
                 }
                 if (sender == startReceiveButton)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:btn_start_msover")).SetBinding(startReceiveButton, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:btn_start_msover").SetBinding(startReceiveButton, Image.SourceProperty);
                 }
             }
             catch (Exception ex)
@@ -137,8 +137,8 @@ namespace BatteryTester_BT2400HD
                 ImageConnectedBar.Visibility = Visibility.Hidden;
                 startReceiveButton.IsEnabled = false;
                 startReceiveButton.Opacity = 0.3;
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect_error")).SetBinding(canReceiveDataImage, Image.SourceProperty);
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:d_error")).SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect_error").SetBinding(canReceiveDataImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:d_error").SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
             }
             catch (Exception ex)
             {
@@ -154,13 +154,13 @@ namespace BatteryTester_BT2400HD
                 startReceiveButton.Opacity = 1.0;
                 if (emType == CONTROL_TYPE.RECIEVE)
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect")).SetBinding(canReceiveDataImage, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect").SetBinding(canReceiveDataImage, Image.SourceProperty);
                 }
                 else
                 {
-                    new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect_02")).SetBinding(canReceiveDataImage, Image.SourceProperty);
+                    new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect_02").SetBinding(canReceiveDataImage, Image.SourceProperty);
                 }
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:d")).SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:d").SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
                 ImageConnectedBar.Visibility = Visibility.Hidden;
             }
             catch (Exception ex)
@@ -303,7 +303,7 @@ namespace BatteryTester_BT2400HD
                 btnGoBack.IsEnabled = false;
 
                 doStartTrasmissionImageShow();
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:ill_connect")).SetBinding(canReceiveDataImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect").SetBinding(canReceiveDataImage, Image.SourceProperty);
 
                 objDeviceCommand.didEndReceivedDate += new Command.didEndReceivedDateByHTMLString(didEndReceive);
                 objDeviceCommand.didErrorReceivedDate += new Command.didErrorDeceivedDate(didErrorReceive);
@@ -343,8 +343,8 @@ namespace BatteryTester_BT2400HD
                 startReceiveButton.IsEnabled = false;
                 startReceiveButton.Opacity = 0.3;
                 ImageConnectedBar.Visibility = Visibility.Visible;
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:icon_linking")).SetBinding(canReceiveDataImage, Image.SourceProperty);
-                new WPFLocalizeExtension.Extensions.LocImageExtension(string.Format("ResourceAssembly:ResTexts:d_error")).SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:icon_linking").SetBinding(canReceiveDataImage, Image.SourceProperty);
+                new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:d_error").SetBinding(canReceiveDataBorderImage, Image.SourceProperty);
                 objConnectedDeviceThread = new Thread(doSwitchConnectImage);
                 objConnectedDeviceThread.Start();
             }
@@ -419,7 +419,7 @@ namespace BatteryTester_BT2400HD
                     )
             );
             string sTitle = Translator.getCurrentValue("resInfoDialogTitle");
-            string sContent = Translator.getCurrentValue("resDeviceNoData"); ;
+            string sContent = Translator.getCurrentValue("resDeviceNoData");
             MessageBoxResult objResult = MessageBox.Show(sContent, sTitle, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
@@ -467,7 +467,7 @@ namespace BatteryTester_BT2400HD
             MessageBoxResult objResult;
 
             sTitle = Translator.getCurrentValue("resNoticeDialogTitle");
-            sContent = Translator.getCurrentValue("resDeleteDeviceData"); ;
+            sContent = Translator.getCurrentValue("resDeleteDeviceData");
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal,
             new Action(
@@ -604,7 +604,6 @@ namespace BatteryTester_BT2400HD
             WPFLocalizeExtension.Extensions.LocTextExtension objExtension = new WPFLocalizeExtension.Extensions.LocTextExtension(sContent);
             string sMessage = null;
             objExtension.ResolveLocalizedValue(out sMessage);
-            objExtension = null;
             return sMessage;
         }
 
@@ -614,7 +613,6 @@ namespace BatteryTester_BT2400HD
             WPFLocalizeExtension.Extensions.LocTextExtension objExtension = new WPFLocalizeExtension.Extensions.LocTextExtension(sContent);
             string sMessage = null;
             objExtension.ResolveLocalizedValue(out sMessage);
-            objExtension = null;
             return sMessage;
         }
 

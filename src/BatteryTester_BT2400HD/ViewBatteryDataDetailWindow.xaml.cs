@@ -340,9 +340,7 @@ namespace BatteryTester_BT2400HD
 
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate ()
             {
-                string html2 = (string)html;
-
-                wbResultView.NavigateToString(html2);
+                wbResultView.NavigateToString((string)html);
             }));
         }
 
@@ -550,7 +548,7 @@ namespace BatteryTester_BT2400HD
                 foreach (Match m in mc)
                 {
                     int ind1 = m.ToString().IndexOf(">" + sIndex + "<");
-                    int ind2 = theTableHTML.ToString().IndexOf(">" + sIndex + "<");
+                    int ind2 = theTableHTML.IndexOf(">" + sIndex + "<");
 
                     reportHTML = reportHTML.Replace(m.ToString().Substring(ind1), theTableHTML.Substring(ind2));
                 }
@@ -835,7 +833,7 @@ namespace BatteryTester_BT2400HD
                     fileDialog.FilterIndex = 1;
 
                     if (currentPath != null)
-                        fileDialog.InitialDirectory = Path.GetDirectoryName(currentPath).ToString();
+                        fileDialog.InitialDirectory = Path.GetDirectoryName(currentPath);
 
                     fileDialog.FileName = "file name";
                     fileDialog.OverwritePrompt = true;
@@ -1000,7 +998,7 @@ namespace BatteryTester_BT2400HD
 
         private void doSearchTextDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 this.doSearchHTML(this.btnSearch, null);
             }

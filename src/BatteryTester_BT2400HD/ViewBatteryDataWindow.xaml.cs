@@ -599,8 +599,7 @@ namespace BatteryTester_BT2400HD
                                     }
                                     MessageBox.Show(Translator.getCurrentValue("resImportSucceed"), Translator.getCurrentValue("resNoticeDialogTitle"),
                                                                                                                                      MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                                    ViewBatteryDataWindow w = (ViewBatteryDataWindow)this;
-                                    w.doCheckFileExists();
+                                    doCheckFileExists();
                                 }
                                                             ));
                             }

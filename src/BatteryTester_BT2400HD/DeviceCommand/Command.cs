@@ -319,9 +319,8 @@ namespace BatteryTester_BT2400HD.DeviceCommand
         /// <returns></returns>
         public bool DetectAndHandshake(string PID, string VID)
         {
-            List<string> comNameList = new List<string>();
             // detect com port from pid and vid
-            comNameList = ScanComNamesByPIDVID(PID, VID);
+            List<string> comNameList = ScanComNamesByPIDVID(PID, VID);
             if (comNameList != null && comNameList.Count > 0)
             {
                 if (sComPortName != null && sComPortName.Length > 0) // old device is available, it means checksum success, so it's the same device, return true
@@ -635,7 +634,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     Thread.Sleep(100);
                 }
 
-                if ((Boolean)this.sReceiveString.Contains('\r') & isReceiveAllData)//確定資料到齊
+                if (this.sReceiveString.Contains('\r') & isReceiveAllData)//確定資料到齊
                 {
                     Logger.e("資料已到齊");
                     iLineNumber = 0; //reset
@@ -770,14 +769,12 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 int MCUSwitchAddr = 0;
                 long bufferLen = 0;//要寫入的bin的長度
                 byte[] byteArr = null;
-                Queue<byte> myByteQueue = null;
                 using (FileStream fileStream = new FileStream(flashFilePath, FileMode.Open))
                 {
                     using (BinaryReader reader = new BinaryReader(fileStream))
                     {
                         bufferLen = fileStream.Length; //要寫入的bin的長度
                         byteArr = reader.ReadBytes((int)bufferLen);
-                        myByteQueue = new Queue<byte>(byteArr);
                     }
                 }
 

@@ -495,10 +495,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
 
             public void saveReportToFile(string sHtml)
             {
-                String sLogFilePath = null;
-                String copyPath = null;
-                sLogFilePath = Functions.createApplicationFolder() + saveFileName;
-                copyPath = BATTERY_COPY_PATH + saveFileName;
+                String sLogFilePath = Functions.createApplicationFolder() + saveFileName;
                 ushort iTagEndCount = htmlITAG;
                 if (File.Exists(sLogFilePath))
                 {
@@ -649,7 +646,6 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                     // 每個td裡面為下格式, 要將text取代掉
                     //<td> input type="text" value="---" maxlength="3" class="mark" id="0001" /> </td>
                     string markPattern = string.Format("(<tr id=\"{0}\">[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[^>]+>[\\s]*)(<input.*value=\")([^\"]*)(\"[^>]*>)", sIndex);
-                    Regex markRgx = new Regex(markPattern, RegexOptions.IgnoreCase);
                     string patternReplace = Regex.Replace(getHit.ToString(), markPattern, "$1$2@DHCPREPLACE$4");
                     patternReplace = patternReplace.Replace("@DHCPREPLACE", System.Net.WebUtility.HtmlEncode(sValue));
                     HTML = HTML.Replace(originalString, patternReplace);
@@ -687,7 +683,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
 
                 String pattern = "<landaren type=\"(.*)\"/>";
                 Regex rgx = new Regex(pattern, RegexOptions.IgnoreCase);
-                MatchCollection matches = rgx.Matches(txtContent.ToString());
+                MatchCollection matches = rgx.Matches(txtContent);
 
                 if (!(matches.Count == 1))
                 {
@@ -1599,11 +1595,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
 
         public void saveTo9999(string sHtml)
         {
-            string sLogFilePath = null;
-            string copyPath = null;
-
-            sLogFilePath = Functions.createApplicationFolder() + saveFileName;
-            copyPath = BATTERY_COPY_PATH + saveFileName;
+            string sLogFilePath = Functions.createApplicationFolder() + saveFileName;
             ushort iTagEndCount = htmlITAG;
 
             if (File.Exists(sLogFilePath))
