@@ -245,7 +245,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     objPort.Open();
 
                     objPort.Write(CHECK_DEVICE_IS_LANDAREN_COMMAND); //send zf
-                    Logger.i(comPortName + " write:" + "zf\r");
+                    Logger.i(comPortName + " write:" + CHECK_DEVICE_IS_LANDAREN_COMMAND);
 
                     //read it and wait read all data finish
                     string sResponseResult = objPort.ReadExisting();
@@ -256,7 +256,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                         Thread.Sleep(200);
                         tryCount++;
 
-                        if (tryCount > 5)
+                        if (tryCount > GET_DEVICE_STATUS_RETRY_TIMES)
                             break;
 
                         sResponseResult += objPort.ReadExisting();
