@@ -19,7 +19,7 @@ namespace BatteryTester_BT2400HD
             RENEW = 2
         }
 
-        public delegate void didDetectDeviceFinished(bool isAvaliable);
+        public delegate void didDetectDeviceFinished(bool isAvailable);
 
 
         private CONTROL_TYPE emType;
@@ -169,7 +169,7 @@ namespace BatteryTester_BT2400HD
             }
         }
 
-        private void doStartTrasmissionImageShow()
+        private void doStartTransmissionImageShow()
         {
             startReceiveButton.Visibility = Visibility.Hidden;
             ImageTransmissionText.Visibility = Visibility.Visible;
@@ -178,7 +178,7 @@ namespace BatteryTester_BT2400HD
             objTransmissionDataThread.Start();
         }
 
-        private void doEndTrasmissionImageShow()
+        private void doEndTransmissionImageShow()
         {
             if (emType == CONTROL_TYPE.RECIEVE)
             {
@@ -196,7 +196,7 @@ namespace BatteryTester_BT2400HD
             Switcher.Switch(Switcher.pageSwitcher.uiMainWindow);
         }
 
-        private void didFinishedDetection(bool bIsAvaliable)
+        private void didFinishedDetection(bool bIsAvailable)
         {
             try
             {
@@ -206,7 +206,7 @@ namespace BatteryTester_BT2400HD
                     objConnectedDeviceThread = null;
                 }
 
-                if (bIsAvaliable)
+                if (bIsAvailable)
                 {
                     if (objDeviceCommand.devicetype == DEVICE_TYPE.READ && emType == CONTROL_TYPE.RENEW)
                     {
@@ -223,7 +223,7 @@ namespace BatteryTester_BT2400HD
             }
             catch (ThreadAbortException e)
             {
-                if (bIsAvaliable)
+                if (bIsAvailable)
                 {
                     doUnlockReceiveDataButton();
                 }
@@ -302,7 +302,7 @@ namespace BatteryTester_BT2400HD
                 btnGoBack.Opacity = 0.3;
                 btnGoBack.IsEnabled = false;
 
-                doStartTrasmissionImageShow();
+                doStartTransmissionImageShow();
                 new WPFLocalizeExtension.Extensions.LocImageExtension("ResourceAssembly:ResTexts:ill_connect").SetBinding(canReceiveDataImage, Image.SourceProperty);
 
                 objDeviceCommand.didEndReceivedDate += new Command.didEndReceivedDateByHTMLString(didEndReceive);
@@ -412,7 +412,7 @@ namespace BatteryTester_BT2400HD
                     new Action(
                     delegate
                     {
-                        doEndTrasmissionImageShow();
+                        doEndTransmissionImageShow();
                         btnGoBack.Opacity = 1.0;
                         btnGoBack.IsEnabled = true;
                     }
@@ -435,7 +435,7 @@ namespace BatteryTester_BT2400HD
                         new Action(
                         delegate
                         {
-                            doEndTrasmissionImageShow();
+                            doEndTransmissionImageShow();
                             btnGoBack.Opacity = 1.0;
                             btnGoBack.IsEnabled = true;
                             string sTitle = Translator.getCurrentValue("resErrorDialogTitle");
@@ -457,7 +457,7 @@ namespace BatteryTester_BT2400HD
                         new Action(
                         delegate
                         {
-                            doEndTrasmissionImageShow();
+                            doEndTransmissionImageShow();
                         }
                         )
             );

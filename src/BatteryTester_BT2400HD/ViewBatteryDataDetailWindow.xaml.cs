@@ -130,13 +130,13 @@ namespace BatteryTester_BT2400HD
             string oldRowText   = col[0].ToString();
 
 
-            //Get the first row of ioneerHTML.
-            string ioneerHTML       = this.iReportType.getThemeHTML();
-            MatchCollection matches = oldRow.Matches(ioneerHTML);
-            string ioneerHTMLRow    = matches[0].ToString();
+            //Get the first row of the theme HTML.
+            string themeHTML        = this.iReportType.getThemeHTML();
+            MatchCollection matches = oldRow.Matches(themeHTML);
+            string themeHTMLRow     = matches[0].ToString();
 
             //Substitution.
-            theHtml = theHtml.Replace(oldRowText, ioneerHTMLRow);
+            theHtml = theHtml.Replace(oldRowText, themeHTMLRow);
             theHtml = theHtml.Replace("<{$IMAGE_URL}>",
                 Functions.EscapeToCssUrl(Constance.BATTERYTESTER_SAVE_FOLDER) + Functions.EscapeToCssUrl(Constance.BATTERYTESTER_IMAGE_SAVE_FOLDER));
 
@@ -964,8 +964,8 @@ namespace BatteryTester_BT2400HD
 
 
             ushort itag = this.iReportType.htmlITAG;
-            string theTRIDPatten = "<tr id[^>]+>([^>]+>){" + itag.ToString() + "}";
-            Regex regex1 = new Regex(theTRIDPatten, RegexOptions.IgnoreCase);
+            string theTRIDPattern = "<tr id[^>]+>([^>]+>){" + itag.ToString() + "}";
+            Regex regex1 = new Regex(theTRIDPattern, RegexOptions.IgnoreCase);
 
             String themeHtml = this.iReportType.getThemeHTML();
             StringBuilder builder = new StringBuilder("");
@@ -975,8 +975,8 @@ namespace BatteryTester_BT2400HD
 
             foreach (Match tMatch in regex1.Matches(this.sHtml))
             {
-                String thePatten = SearchText.Text;
-                Regex regex2 = new Regex(Regex.Escape(thePatten), RegexOptions.IgnoreCase);
+                String thePattern = SearchText.Text;
+                Regex regex2 = new Regex(Regex.Escape(thePattern), RegexOptions.IgnoreCase);
 
                 if (regex2.Matches(tMatch.ToString()).Count > 0)
                 {
@@ -1089,8 +1089,8 @@ namespace BatteryTester_BT2400HD
 
                 /// The number of cell is FINAL for each type.
                 ushort itag = this.iReportType.htmlITAG;
-                string theTRIDPatten = "<tr id=\"(\\d{4})\">([^>]+>){" + itag.ToString() + "}";
-                Regex regex1 = new Regex(theTRIDPatten, RegexOptions.IgnoreCase);
+                string theTRIDPattern = "<tr id=\"(\\d{4})\">([^>]+>){" + itag.ToString() + "}";
+                Regex regex1 = new Regex(theTRIDPattern, RegexOptions.IgnoreCase);
 
                 foreach (Match tMatch in regex1.Matches(theHtml))
                 {

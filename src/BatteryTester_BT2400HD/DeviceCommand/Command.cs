@@ -31,7 +31,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
         private const string CHANGE_TO_BOOTLOADER_MODE_COMMAND = "d^\r";//開啟燒錄模式(要在開燒錄視窗前就先下此指令後進到後進bootloader模式)
         private const string SIGN_OF_DATA_IS_FULL = "full";
         private const System.IO.Ports.Parity DEFAULT_PARITY = System.IO.Ports.Parity.None;
-        private const System.IO.Ports.StopBits DEFAULT_STOPBITES = System.IO.Ports.StopBits.One;
+        private const System.IO.Ports.StopBits DEFAULT_STOPBITS = System.IO.Ports.StopBits.One;
         private const int DATA_TYPE = 8;
         private const int BAUD_RATE = 115200;
         private const int GET_DEVICE_STATUS_RETRY_TIMES = 5;// 重試次數
@@ -114,7 +114,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     throw new System.IO.IOException("com port not avaliable");
                 }
 
-                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITES);
+                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITS);
                 objPort.Encoding = System.Text.Encoding.UTF8;
                 objPort.DataReceived += new SerialDataReceivedEventHandler(cbPortDataReceived);
                 objPort.ErrorReceived += new SerialErrorReceivedEventHandler(cbPortErrorReceived);
@@ -152,7 +152,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     throw new System.IO.IOException("com port not avaliable");
                 }
 
-                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITES);
+                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITS);
                 objPort.Encoding = System.Text.Encoding.UTF8;
                 objPort.Open();
 
@@ -238,7 +238,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     Logger.i("get com port list {0}", comPortName);
                     var tryCount = 0;
                     this.iCMD = COMMAND_TYPE.COMMAND_TYPE_GET_STATUS;
-                    objPort = new SerialPort(comPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITES);
+                    objPort = new SerialPort(comPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITS);
                     objPort.Encoding = System.Text.Encoding.UTF8;
                     objPort.ReadTimeout = 2000;
                     System.Console.WriteLine(objPort.IsOpen);
@@ -392,7 +392,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     throw new System.IO.IOException("com port not avaliable");
                 }
 
-                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITES);
+                objPort = new SerialPort(sComPortName, Command.BAUD_RATE, Command.DEFAULT_PARITY, Command.DATA_TYPE, Command.DEFAULT_STOPBITS);
                 objPort.Encoding = System.Text.Encoding.UTF8;
                 objPort.Open();
 
@@ -401,14 +401,14 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     this.iCMD = COMMAND_TYPE.COMMAND_TYPE_ERASE_DATA;
                     this.objPort.Write(ERASE_DEVICE_DATA_COMMAND);
                     this.objPort.ReadTimeout = 2000;
-                    string tempReponse = this.objPort.ReadExisting();
+                    string tempResponse = this.objPort.ReadExisting();
                     DateTime startErase = DateTime.Now;
-                    while (tempReponse.Length == 0 || !tempReponse.Last().Equals('\r'))
+                    while (tempResponse.Length == 0 || !tempResponse.Last().Equals('\r'))
                     {
                         if ((DateTime.Now - startErase).TotalSeconds > timeoutTime)
                             throw new TimeoutException("device did not answer the erase command");
                         Thread.Sleep(500);
-                        tempReponse = this.objPort.ReadExisting();
+                        tempResponse = this.objPort.ReadExisting();
                     }
 
                     this.objPort.Close();
@@ -455,8 +455,8 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 };
 
                 string data = sCSVString.Substring(sCSVString.IndexOf('\r') + 1);
-                string[] DataArry = data.Split('\r');
-                UInt16 DataArrayCount = Convert.ToUInt16(DataArry.Length - 1);
+                string[] DataArray = data.Split('\r');
+                UInt16 DataArrayCount = Convert.ToUInt16(DataArray.Length - 1);
                 for (UInt16 GetCount = 0; GetCount < DataArrayCount; GetCount++)
                 {
                     char cType = data.First();
@@ -465,20 +465,20 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     if (iType == 5)
                     {
                         string sCSVList_Single = data.Substring(0, SplitPosition);
-                        string[] CSVList_Sigle = sCSVList_Single.Split(',');
+                        string[] CSVList_Single = sCSVList_Single.Split(',');
                         string sResponseData1 = "";
 
                         for (int i = 0; i <= 7; i++)
                         {
-                            sResponseData1 = sResponseData1 + CSVList_Sigle[i] + ",";
+                            sResponseData1 = sResponseData1 + CSVList_Single[i] + ",";
                         }
-                        int TotalCount = Convert.ToInt32(CSVList_Sigle[1]);
+                        int TotalCount = Convert.ToInt32(CSVList_Single[1]);
                         for (int a = 0; a <= TotalCount; a++)
                         {
                             string sResponseData2 = "";
                             for (int i = 0 + 8 + (a * 10); i <= 7 + 10 + (a * 10); i++)
                             {
-                                sResponseData2 = sResponseData2 + CSVList_Sigle[i] + ",";
+                                sResponseData2 = sResponseData2 + CSVList_Single[i] + ",";
                             }
 
                             string sCSVData = sResponseData1 + sResponseData2;
@@ -486,27 +486,27 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                             sHtml = TestType.dicRepresentTypeFor2400[iType].ConvertRawData(sCSVData);
                             dictTempHTML[iType] = sHtml + dictTempHTML[iType];//do this because it need factory's header
 
-                            if (CSVList_Sigle[12] == "7") break;
+                            if (CSVList_Single[12] == "7") break;
                         }
                         data = data.Substring(SplitPosition + 1);
                     }
                     else if (iType == 4)
                     {
                         string sCSVList_Single = data.Substring(0, SplitPosition);
-                        string[] CSVList_Sigle = sCSVList_Single.Split(',');
+                        string[] CSVList_Single = sCSVList_Single.Split(',');
                         string sResponseData1 = "";
                         for (int i = 0; i <= 8; i++)
                         {
-                            sResponseData1 = sResponseData1 + CSVList_Sigle[i] + ",";
+                            sResponseData1 = sResponseData1 + CSVList_Single[i] + ",";
                         }
 
-                        int TotalCount = Convert.ToInt32(CSVList_Sigle[1]);
+                        int TotalCount = Convert.ToInt32(CSVList_Single[1]);
                         for (int a = 0; a <= TotalCount; a++)
                         {
                             string sResponseData2 = "";
                             for (int i = 0 + 9 + (a * 10); i <= 8 + 10 + (a * 10); i++)
                             {
-                                sResponseData2 = sResponseData2 + CSVList_Sigle[i] + ",";
+                                sResponseData2 = sResponseData2 + CSVList_Single[i] + ",";
                             }
 
                             string sCSVData = sResponseData1 + sResponseData2;
@@ -514,7 +514,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                             sHtml = TestType.dicRepresentTypeFor2400[iType].ConvertRawData(sCSVData);
                             dictTempHTML[iType] = sHtml + dictTempHTML[iType];//do this because it need factory's header
 
-                            if (CSVList_Sigle[13] == "9") break;
+                            if (CSVList_Single[13] == "9") break;
                         }
                         data = data.Substring(SplitPosition + 1);
                     }
@@ -738,7 +738,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             }
             try
             {
-                this.objPort = new SerialPort(sComPortName, BAUD_RATE, DEFAULT_PARITY, DATA_TYPE, DEFAULT_STOPBITES);
+                this.objPort = new SerialPort(sComPortName, BAUD_RATE, DEFAULT_PARITY, DATA_TYPE, DEFAULT_STOPBITS);
                 this.objPort.Encoding = System.Text.Encoding.UTF8;
                 this.objPort.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
                 this.objPort.Open();
@@ -778,7 +778,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                     }
                 }
 
-                byteArr = FillArrayToMutipleOf4096(byteArr);
+                byteArr = FillArrayToMultipleOf4096(byteArr);
                 bufferLen = byteArr.Length;
                 //flash checksum
                 byte[] resultbyteArr = FlashCRC(byteArr);
@@ -800,18 +800,18 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 startPercent += 2;
                 controlProgressBar(startPercent);
 
-                Int32 messsageLen = Convert.ToInt32("1000", 16); //每一包的bytes數
-                for (int i = 0; i < bufferLen; i += messsageLen)
+                Int32 messageLen = Convert.ToInt32("1000", 16); //每一包的bytes數
+                for (int i = 0; i < bufferLen; i += messageLen)
                 {
-                    byte[] array_4096 = new byte[messsageLen];
-                    Array.Copy(byteArr, i, array_4096, 0, messsageLen);
-                    this.objPort.Write(array_4096, 0, messsageLen);
+                    byte[] array_4096 = new byte[messageLen];
+                    Array.Copy(byteArr, i, array_4096, 0, messageLen);
+                    this.objPort.Write(array_4096, 0, messageLen);
 
                     rfResponse = ReadData(timeOut: 10);
 
                     if (rfResponse != "rs")
                     {
-                        Logger.e("燒錄第" + (i / messsageLen) + "包失敗，response = " + rfResponse);
+                        Logger.e("燒錄第" + (i / messageLen) + "包失敗，response = " + rfResponse);
                         throw new Exception(Translator.getCurrentValue("resFWUpdateFail_TryAgain"));
                     }
 
@@ -863,7 +863,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
 
         private byte[] FlashCRC(byte[] fullArray)
         {
-            fullArray = FillArrayToMutipleOf4096(fullArray);
+            fullArray = FillArrayToMultipleOf4096(fullArray);
 
             byte[] result = new byte[4];
             for (int i = 0; i < fullArray.Length; i += 4)
@@ -875,14 +875,14 @@ namespace BatteryTester_BT2400HD.DeviceCommand
             return result;
         }
 
-        private byte[] FillArrayToMutipleOf4096(byte[] readBin_ByteArray)
+        private byte[] FillArrayToMultipleOf4096(byte[] readBin_ByteArray)
         {
             if (readBin_ByteArray.Length % 4096 != 0)
             {
-                Int32 MutipleOf4096 = 4096 - readBin_ByteArray.Length % 4096;
+                Int32 MultipleOf4096 = 4096 - readBin_ByteArray.Length % 4096;
                 List<byte> subByteList = new List<byte>();
                 subByteList.AddRange(readBin_ByteArray);
-                for (int i = 0; i < MutipleOf4096; i++)
+                for (int i = 0; i < MultipleOf4096; i++)
                 {
                     subByteList.Add((byte)0);
                 }

@@ -1569,9 +1569,9 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
         public static void saveTxtFile(String fileName, String txt)
         {
             //\r\n 會被轉成相同編碼 故用此方法轉換
-            string sInsertCorectPattern = "<!-- saved from url=(0016)http://localhost -->";
-            if (txt.Substring(txt.IndexOf(sInsertCorectPattern) + sInsertCorectPattern.Length, 2) != Environment.NewLine) {
-                txt = txt.Insert(txt.IndexOf(sInsertCorectPattern) + sInsertCorectPattern.Length, Environment.NewLine);
+            string sInsertCorrectPattern = "<!-- saved from url=(0016)http://localhost -->";
+            if (txt.Substring(txt.IndexOf(sInsertCorrectPattern) + sInsertCorrectPattern.Length, 2) != Environment.NewLine) {
+                txt = txt.Insert(txt.IndexOf(sInsertCorrectPattern) + sInsertCorrectPattern.Length, Environment.NewLine);
             }
 
             using (StreamWriter writer = new StreamWriter(fileName))
