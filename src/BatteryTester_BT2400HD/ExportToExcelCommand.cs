@@ -161,7 +161,7 @@ namespace BatteryTester_BT2400HD
                               {
                                   if (didExportProgressDate != null)
                                   {
-                                      int progressPercentage = Convert.ToInt16((double)row / (double)((nodes.Count() - 9) / 9) * (double)100);
+                                      int progressPercentage = Convert.ToInt16((double)row / ((nodes.Count() - 9) / 9) * 100);
                                       didExportProgressDate(progressPercentage);
                                   }
 

@@ -622,7 +622,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                         }
                         else
                         {
-                            int iReceivePercent = Convert.ToInt16(((double)iLastCommandCount / (double)iLineQueueLength) * 100.0);
+                            int iReceivePercent = Convert.ToInt16(((double)iLastCommandCount / iLineQueueLength) * 100.0);
                             if (didReceivedProgressDate != null)
                             {
                                 didReceivedProgressDate(iReceivePercent);
@@ -815,7 +815,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                         throw new Exception(Translator.getCurrentValue("resFWUpdateFail_TryAgain"));
                     }
 
-                    int percent = startPercent + (int)((float)i / (float)bufferLen * (100 - startPercent));
+                    int percent = startPercent + (int)((float)i / bufferLen * (100 - startPercent));
                     controlProgressBar(percent);
                 }
                 Logger.i("燒錄flash成功");
@@ -884,7 +884,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 subByteList.AddRange(readBin_ByteArray);
                 for (int i = 0; i < MultipleOf4096; i++)
                 {
-                    subByteList.Add((byte)0);
+                    subByteList.Add(0);
                 }
                 return subByteList.ToArray();
             }

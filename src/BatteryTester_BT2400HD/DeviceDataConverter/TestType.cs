@@ -463,7 +463,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                     iDataCount--;
                     if (didProcessImportData != null)
                     {
-                        int percent = (int)((double)(++percentCounter) / matchCount * 100);
+                        int percent = (int)(++percentCounter / matchCount * 100);
                         didProcessImportData(percent);
                     }
                 }
@@ -544,7 +544,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                             }
                             if (didProcessImportData != null)
                             {
-                                int percent = (int)((double)(++percentCounter) / matchCount * 100);
+                                int percent = (int)(++percentCounter / matchCount * 100);
                                 didProcessImportData(percent);
                             }
                         }
@@ -989,7 +989,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                             else
                             {
                                 int tempc = Convert.ToInt32(dicData["temp"]);
-                                double tempf = System.Math.Round((double)tempc * 1.8 + 32, 1, MidpointRounding.AwayFromZero);
+                                double tempf = System.Math.Round(tempc * 1.8 + 32, 1, MidpointRounding.AwayFromZero);
                                 process = tempc.ToString() + "°C" + " / " + tempf.ToString() + "°F";
                             }
                             break;
@@ -1511,7 +1511,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                             else
                             {
                                 int tempc = Convert.ToInt32(dicData["pack_temp"]);
-                                double tempf = System.Math.Round((double)tempc * 1.8 + 32, 1, MidpointRounding.AwayFromZero);
+                                double tempf = System.Math.Round(tempc * 1.8 + 32, 1, MidpointRounding.AwayFromZero);
                                 process = tempc.ToString() + "°C" + " / " + tempf.ToString() + "°F";
                             }
                             break;
@@ -1654,7 +1654,7 @@ namespace BatteryTester_BT2400HD.DeviceDataConverter
                         }
                         if (didProcessImportData != null)
                         {
-                            int percent = (int)((double)(++percentCounter) / matchCount * 100);
+                            int percent = (int)(++percentCounter / matchCount * 100);
                             didProcessImportData(percent);
                         }
                     }
