@@ -800,7 +800,7 @@ namespace BatteryTester_BT2400HD.DeviceCommand
                 startPercent += 2;
                 controlProgressBar(startPercent);
 
-                Int32 messageLen = Convert.ToInt32("1000", 16); //每一包的bytes數
+                Int32 messageLen = 0x1000; //每一包的bytes數
                 for (int i = 0; i < bufferLen; i += messageLen)
                 {
                     byte[] array_4096 = new byte[messageLen];
